@@ -220,14 +220,14 @@ public class FileLoader : MonoBehaviour
       this.maintext.text = currentText;
 
       float blockHeight = CalculateBlockHeight(this.maintext);
-      // If the text is taller than 1800, the overflow is used as the offset. For example, a height
-      // of 2000 gives 200.
+      // If the text is taller than 1800, the overflow is used as the vertical offset, so the log
+      // scrolls up. For example, a height of 2000 gives 200.
       if(blockHeight > maxHeight)
       {
-         float newXvalue = blockHeight-maxHeight;
+         float newYvalue = blockHeight-maxHeight;
          Vector3 vect = this.maintext.rectTransform.localPosition;
-         float currentY = this.maintext.rectTransform.localPosition.y;
-         this.maintext.rectTransform.localPosition = new Vector2(newXvalue, currentY);
+         float currentX = this.maintext.rectTransform.localPosition.x;
+         this.maintext.rectTransform.localPosition = new Vector2(currentX, newYvalue);
       }
    }
 

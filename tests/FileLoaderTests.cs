@@ -108,19 +108,19 @@ public class FileLoaderTests : IDisposable
    }
 
    [Fact]
-   public void LogOffsetsATextTallerThan1800ByItsOverflow()
+   public void LogScrollsATextTallerThan1800UpByItsOverflow()
    {
       FileLoader loader = StartWith();
       Text text = loader.maintext;
-      text.rectTransform.localPosition = new Vector3(0f, 50f, 0f);
+      text.rectTransform.localPosition = new Vector3(30f, 0f, 0f);
 
       Invoke(loader, "setText", "short");
-      Assert.Equal(0f, text.rectTransform.localPosition.x);
+      Assert.Equal(0f, text.rectTransform.localPosition.y);
 
       text.text = string.Join("\n", new string[100]);
       Invoke(loader, "setText", "last");
       float height = new TextGenerator().GetPreferredHeight(text.text, text.GetGenerationSettings(text.rectTransform.rect.size));
-      Assert.Equal(height - 1800f, text.rectTransform.localPosition.x);
-      Assert.Equal(50f, text.rectTransform.localPosition.y);
+      Assert.Equal(height - 1800f, text.rectTransform.localPosition.y);
+      Assert.Equal(30f, text.rectTransform.localPosition.x);
    }
 }
