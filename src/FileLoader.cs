@@ -225,7 +225,6 @@ public class FileLoader : MonoBehaviour
       if(blockHeight > maxHeight)
       {
          float newYvalue = blockHeight-maxHeight;
-         Vector3 vect = this.maintext.rectTransform.localPosition;
          float currentX = this.maintext.rectTransform.localPosition.x;
          this.maintext.rectTransform.localPosition = new Vector2(currentX, newYvalue);
       }
