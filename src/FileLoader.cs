@@ -193,14 +193,10 @@ public class FileLoader : MonoBehaviour
    {
       UnityEngine.Debug.Log("FileLoader -> quitApplication()");
 
-      int v = 0;
       AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
       AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-      if(v == 0)
-      {
-         // finishAndRemoveTask closes the activity and also removes its task from recents.
-         activity.Call("finishAndRemoveTask");                     
-      }
+      // finishAndRemoveTask closes the activity and also removes its task from recents.
+      activity.Call("finishAndRemoveTask");
 
       // The Java references are released before Application.Quit.
       unityPlayer.Dispose();
