@@ -101,15 +101,15 @@ public class FileLoader : MonoBehaviour
          setText("Done Uninstalling.");
    }
 
-   private void uninstallapk(string apkpath)
+   private void uninstallapk(string packageName)
    {
-         UnityEngine.Debug.Log("FileLoader -> Uninstalling: " + apkpath);
+         UnityEngine.Debug.Log("FileLoader -> Uninstalling: " + packageName);
 
          // Only letters, digits, dots and underscores may pass, so the name cannot end the
          // single-quoted su argument built below.
-         if(string.IsNullOrEmpty(apkpath) || !Regex.IsMatch(apkpath, "^[A-Za-z0-9._]+$"))
+         if(string.IsNullOrEmpty(packageName) || !Regex.IsMatch(packageName, "^[A-Za-z0-9._]+$"))
          {
-            this.setText(apkpath + " -> invalid package name");
+            this.setText(packageName + " -> invalid package name");
             return;
          }
 
@@ -126,7 +126,7 @@ public class FileLoader : MonoBehaviour
          proc.StartInfo = procStartInfo;
          proc.Start();
 
-         string command = "su -c " + "'pm uninstall " + apkpath + "'";
+         string command = "su -c " + "'pm uninstall " + packageName + "'";
          proc.StandardInput.WriteLine(command);
          proc.StandardInput.Close();
 
@@ -135,14 +135,14 @@ public class FileLoader : MonoBehaviour
          UnityEngine.Debug.Log("FileLoader -> process error: " + errormessage);
          if(errormessage.Length > 0)
          {
-            this.setText(apkpath + " -> " + errormessage);
+            this.setText(packageName + " -> " + errormessage);
          }
 
          string returnpath = proc.StandardOutput.ReadToEnd();
          UnityEngine.Debug.Log("FileLoader -> uninstall return: " + returnpath);
          if(returnpath.Length > 0)
          {
-            this.setText(apkpath + " -> " + returnpath);
+            this.setText(packageName + " -> " + returnpath);
          }
 
          proc.WaitForExit(10);
